@@ -85,7 +85,7 @@ public class GameCard : MVCPresenter
 		designationCabinet.gameObject.SetActive(false);
 	}
 	
-	public void Init(int _cardId, bool interactable)
+	public void Init(int _cardId, bool interactable = false)
 	{
 		cardId = _cardId;
 		
