@@ -98,6 +98,8 @@ static class Program
 		Console.WriteLine($"-- {Time.time:0.0}s");
 		foreach (Transform child in app.transform)
 			Show(child, "");
+		foreach (var sound in Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying))
+			Console.WriteLine("sound: " + sound.clip.name);
 	}
 
 	/// Prints each shown text and marker; a gallery card shows in full only while it is full size.
@@ -115,8 +117,8 @@ static class Program
 			Console.WriteLine($"{path}: {image.fillAmount:0.00} {Colour(image.color)}");
 		else if (go.name is "front" or "back" or "won" or "lost" or "tied" || go.name.StartsWith("defaulT") || go.name.StartsWith("win") || go.name.StartsWith("loose") || go.name.StartsWith("tie"))
 			Console.WriteLine(path);
-		else if (go.name == "levelSummaryPopup")
-			Console.WriteLine(path + ":");
+		else if (go.name == "levelSummaryPopup" || go.GetComponent<CameraShake>()?.shakeDuration > 0)
+			Console.WriteLine(path + (go.name == "avatar" ? ": shaking" : ":"));
 		if (go.GetComponent<GameCardLobby>() is GameCardLobby lobby)
 		{
 			Console.WriteLine($"{path}: {lobby.politicoName.text} scale {t.localScale.x:0.00}");

@@ -118,7 +118,7 @@ public static class Views
 			scene.cardsLeft[i] = Node<TextMeshProUGUI>("cardsLeft", counter.transform);
 			scene.deckCards[i] = Node("deck", seat);
 			for (int k = 0; k < 5; k++)
-				Node("deckCard" + k, scene.deckCards[i].transform);
+				Node("deckCard" + k, scene.deckCards[i].transform).SetActive(false);
 			scene.roundResult[i] = Node("roundResult", seat);
 			scene.roundResult[i].SetActive(false);
 			scene.roundResultWin[i] = Node("won", scene.roundResult[i].transform);
