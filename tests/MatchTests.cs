@@ -12,6 +12,15 @@ public class MatchTests
 	static GameCard CardAt(GameScenePresenter scene, int seat) => scene.centerCards[seat].GetComponentsInChildren<GameCard>(true).Last();
 	static bool Playing(string clip) => Object.FindObjectsOfType<AudioSource>().Any(s => s.clip.name == clip && s.isPlaying);
 
+	static OnlineLevelSummaryPopup PlayToTheEnd(CApp app, int seed)
+	{
+		World.Join(app, ONLINE, 3, seed);
+		var popup = World.Scene.levelSummaryPopup;
+		for (int i = 0; i < 100 && !popup.gameObject.activeSelf; i++)
+			Engine.Run(10);
+		return popup;
+	}
+
 	static StringWriter Log()
 	{
 		var log = new StringWriter();
@@ -165,10 +174,7 @@ public class MatchTests
 	public void WinningTheGameShowsTheSummaryAndGrantsThePrize()
 	{
 		var app = World.Start();
-		World.Join(app, ONLINE, 3, 5);
-		var popup = World.Scene.levelSummaryPopup;
-		for (int i = 0; i < 100 && !popup.gameObject.activeSelf; i++)
-			Engine.Run(10);
+		var popup = PlayToTheEnd(app, 5);
 		Assert.Equal(new[] { "30", "300" }, new[] { popup.trophies.text, popup.coins.text });
 		var player = World.Resolve<PlayerService>(app).GetPlayer();
 		var playerServer = World.Resolve<PlayerServerSao>(app);
@@ -180,10 +186,7 @@ public class MatchTests
 	public void OutFirstRanksLastAndLosesTrophies()
 	{
 		var app = World.Start();
-		World.Join(app, ONLINE, 3, 1);
-		var popup = World.Scene.levelSummaryPopup;
-		for (int i = 0; i < 100 && !popup.gameObject.activeSelf; i++)
-			Engine.Run(10);
+		var popup = PlayToTheEnd(app, 1);
 		Assert.Equal(World.Resolve<PlayerService>(app).GetPlayer().Pid, World.Resolve<GameSceneController>(app).tableData.loosers[0]);
 		Assert.Equal(new[] { "-10", "0" }, new[] { popup.trophies.text, popup.coins.text });
 		Assert.Equal(-10, World.Resolve<PlayerServerSao>(app).trophies);
