@@ -16,6 +16,8 @@ public class GameServer : MonoBehaviour
 	static readonly Dictionary<string, GameServer> listening = new Dictionary<string, GameServer>();
 	static readonly string[] botNames = { "Asha", "Ravi", "Meera", "Kabir" };
 	const float botThinkSeconds = 2;
+	/// A round starts this long after nextGameTimer has passed (twice this after the join, for the
+	/// deal), so the game shows its "STARTING NEW ROUND" before the turn message.
 	const float roundStartSeconds = 1;
 
 	RoomInfo settings;
