@@ -33,10 +33,8 @@ public class CApp : App, ICApp
 	{
 		CloseCards();
 		GoTo(cardsView);
-		cards = (GameObject)Resources.Load(cardsView);
-		cards.transform.SetParent(transform, false);
-		var screen = cards.GetComponent<ViewCardsScreen>();
-		container.Inject(screen);
+		var screen = (ViewCardsScreen)Show(typeof(ViewCardsScreen), cardsView, transform);
+		cards = screen.gameObject;
 		screen.Init();
 	}
 

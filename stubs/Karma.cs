@@ -105,7 +105,8 @@ namespace Karma
 				current = (MVCPresenter)Show(type, path, transform);
 		}
 
-		Component Show(Type type, string path, Transform parent)
+		/// Loads the view at path under parent and injects its script of the given type.
+		protected Component Show(Type type, string path, Transform parent)
 		{
 			var view = (GameObject)Resources.Load(path);
 			view.transform.SetParent(parent, false);
