@@ -44,7 +44,7 @@ public class GameScenePresenter : CameraAutoAssigner
     public OnlineLevelSummaryPopup levelSummaryPopup;
 
     private Coroutine fadeInOut;
-    private Coroutine fadeInOut1;
+    private Coroutine delayedFadeOut;
     private Coroutine timer;
     private IRouter router;
     private MVCPresenter app;
@@ -860,16 +860,16 @@ public class GameScenePresenter : CameraAutoAssigner
                 }
 
                 GamePlayerData playerData = gameController.gamePlayerData[pid];
-                int ratio = (int) playerData.CardCount * currMaxCardsVisible / initialCardsPerPlayer;
-                ratio = Mathf.Min(deckCards[0].transform.childCount - 1, ratio);
+                int deckCardIndex = (int) playerData.CardCount * currMaxCardsVisible / initialCardsPerPlayer;
+                deckCardIndex = Mathf.Min(deckCards[0].transform.childCount - 1, deckCardIndex);
 
 
                 // This is for setting it to 0
-                ratio = playerData.CardCount <= 0 ? -1 : ratio;
+                deckCardIndex = playerData.CardCount <= 0 ? -1 : deckCardIndex;
 
                 for (int j = 0; j < deckCards[i].transform.childCount; j++)
                 {
-                    deckCards[i].transform.GetChild(j).gameObject.SetActive(j <= ratio);
+                    deckCards[i].transform.GetChild(j).gameObject.SetActive(j <= deckCardIndex);
                 }
             }
         }
@@ -894,16 +894,16 @@ public class GameScenePresenter : CameraAutoAssigner
 
 
             int tableCardLeft = gameController.tableData.cards.Count - winnerAddition;
-            int ratio1 = tableCardLeft / initialCardsPerPlayer;
-            ratio1 = Mathf.Max(1, ratio1);
-            ratio1 = Mathf.Min(tableCards.Length - 1, ratio1);
+            int tableCardIndex = tableCardLeft / initialCardsPerPlayer;
+            tableCardIndex = Mathf.Max(1, tableCardIndex);
+            tableCardIndex = Mathf.Min(tableCards.Length - 1, tableCardIndex);
             
             // This is for setting it to 0
-            ratio1 = tableCardLeft <= 0 ? -1 : ratio1;
+            tableCardIndex = tableCardLeft <= 0 ? -1 : tableCardIndex;
 
             for (int j = 0; j < tableCards.Length; j++)
             {
-                tableCards[j].SetActive(j <= ratio1 && !setWinnerCards);
+                tableCards[j].SetActive(j <= tableCardIndex && !setWinnerCards);
             }
         }
     }
@@ -922,18 +922,18 @@ public class GameScenePresenter : CameraAutoAssigner
         {
             int seatIn = (i + offset) % noOfPlayers;
 
-            int ratio = i * maxCardsVisible / (int)numberOfCardsToBeDealt;
-            ratio = Mathf.Min(deckCards[0].transform.childCount - 1, ratio);
+            int deckCardIndex = i * maxCardsVisible / (int)numberOfCardsToBeDealt;
+            deckCardIndex = Mathf.Min(deckCards[0].transform.childCount - 1, deckCardIndex);
 
-            int ratio1 = i * tableCards.Length / (int)numberOfCardsToBeDealt;
-            ratio1 = Mathf.Min(tableCards.Length - 1, ratio1);
-            ratio1 = (tableCards.Length - 1) - ratio1;
-            ratio1 = Mathf.Max(1, ratio1);
+            int tableCardIndex = i * tableCards.Length / (int)numberOfCardsToBeDealt;
+            tableCardIndex = Mathf.Min(tableCards.Length - 1, tableCardIndex);
+            tableCardIndex = (tableCards.Length - 1) - tableCardIndex;
+            tableCardIndex = Mathf.Max(1, tableCardIndex);
 
-            deckCards[seatIn].transform.GetChild(ratio).gameObject.SetActive(true);
-            tableCards[ratio1].SetActive(false);
+            deckCards[seatIn].transform.GetChild(deckCardIndex).gameObject.SetActive(true);
+            tableCards[tableCardIndex].SetActive(false);
 
-            AnimateCard(seatIn, true, ratio1);
+            AnimateCard(seatIn, true, tableCardIndex);
 
             if (i == numberOfCardsToBeDealt-1)
             {
@@ -952,16 +952,16 @@ public class GameScenePresenter : CameraAutoAssigner
             {
                 if (gameController.tableData.activeUsers.ContainsKey(pid))
                 {
-                    int ratio1 = 0;
+                    int tableCardIndex = 0;
                     for (int j = 0; j < tableCards.Length; j++)
                     {
                         if (tableCards[j].activeSelf)
                         {
-                            ratio1 = j;
+                            tableCardIndex = j;
                         }
                     }
 
-                    AnimateCard(i, false, ratio1);
+                    AnimateCard(i, false, tableCardIndex);
                     yield return new WaitForSeconds(0.077f);
                 }
             }
@@ -1140,17 +1140,17 @@ public class GameScenePresenter : CameraAutoAssigner
             fadeInOut = null;
         }
 
-        if (fadeInOut1 != null)
+        if (delayedFadeOut != null)
         {
-            StopCoroutine(fadeInOut1);
-            fadeInOut1 = null;
+            StopCoroutine(delayedFadeOut);
+            delayedFadeOut = null;
         }
 
         gameMessages.SetActive(false);
         gameMessages.GetComponentInChildren<TextMeshProUGUI>().SetText(message);
 
         fadeInOut = StartCoroutine(Utils.FadeTo(gameMessages, 1, 0.3f));
-        fadeInOut1 = Utils.Invoke(this, () =>
+        delayedFadeOut = Utils.Invoke(this, () =>
         {
             if (fadeInOut != null)
             {
