@@ -39,10 +39,10 @@ public class ViewCardsScreen : MonoBehaviour
 
         for (int i = 0; i < gameConfigService.politicosConfig.politicos.Count; i++)
         {
-            var cardLoby = container.Resolve<GameCardLobby>();
-            cardLoby.Init(i);
-            cardLoby.transform.SetParent(scrollView.content.transform, false);
-            var rt = (RectTransform)cardLoby.transform;
+            var cardLobby = container.Resolve<GameCardLobby>();
+            cardLobby.Init(i);
+            cardLobby.transform.SetParent(scrollView.content.transform, false);
+            var rt = (RectTransform)cardLobby.transform;
             var width = rt.rect.width / 2;
             var viewWidth = scrollView.viewport.rect.width / 2;
             // Padding is half the viewport minus half a card, so the first and last cards can
